@@ -212,9 +212,12 @@ namespace MSS5x_DME_Utility
             using (var ediabas = Functions.StartEdiabas("MSS54DS0.prg"))
             {
 
-                // The job status is not checked. A failure surfaces as a KeyNotFoundException at
-                // the first lookup below.
-                Functions.ExecuteJob(ediabas, "STATUS_ADAPTIONSBLOCK_16", string.Empty);
+                // A failed job stops here before any box is updated.
+                if (Functions.ExecuteJob(ediabas, "STATUS_ADAPTIONSBLOCK_16", string.Empty) != true)
+                {
+                    MessageBox.Show("Something went wrong!");
+                    return;
+                }
                 Functions.GetResult_StringArrayListDict(ediabas.ResultSets);
                 value = Functions.GetResult_StringArrayListDict(ediabas.ResultSets);
 
@@ -271,7 +274,7 @@ namespace MSS5x_DME_Utility
             using (var ediabas = Functions.StartEdiabas("MSS54DS0.prg"))
             {
 
-                // Unlike the ignition read, a failed job stops here before any box is updated.
+                // A failed job stops here before any box is updated.
                 if (Functions.ExecuteJob(ediabas, "STATUS_ADAPTIONSBLOCK_06", string.Empty) != true)
                 {
                     MessageBox.Show("Something went wrong!");
@@ -321,15 +324,14 @@ namespace MSS5x_DME_Utility
                     MessageBox.Show("Something went wrong!");
                     return;
                 }
-                else
-                {
-                    //Wait 2 Seconds
-                    Thread.Sleep(2000);
-                    MessageBox.Show("Adaptations cleared OK");
-                    ReadIgnAdaptations();
-                    ReadOtherAdaptations();
-                }
             }
+
+            // The re-read opens its own connection, so this one is closed first.
+            //Wait 2 Seconds
+            Thread.Sleep(2000);
+            MessageBox.Show("Adaptations cleared OK");
+            ReadIgnAdaptations();
+            ReadOtherAdaptations();
 
         }
 
@@ -364,12 +366,13 @@ namespace MSS5x_DME_Utility
 
 
                 Functions.GetResult_StringArray(ediabas.ResultSets);
-
-                MessageBox.Show("Faults cleared OK!");
-                // Blocks the UI thread for two seconds, then refreshes only the fault count.
-                Thread.Sleep(2000);
-                ReadFaultsQuick();
             }
+
+            MessageBox.Show("Faults cleared OK!");
+            // Blocks the UI thread for two seconds, then refreshes only the fault count on its own
+            // connection, once this one is closed.
+            Thread.Sleep(2000);
+            ReadFaultsQuick();
         }
 
         //Button events

@@ -34,14 +34,18 @@ namespace MSS5x_DME_Utility
             // does before the list is re-read.
             using (var ediabas = Functions.StartEdiabas("MSS54DS0.prg"))
             {
-                Functions.ExecuteJob(ediabas, "fs_loeschen", "");
+                if (Functions.ExecuteJob(ediabas, "fs_loeschen", "") != true)
+                {
+                    MessageBox.Show("Something went wrong!");
+                    return;
+                }
                 Functions.GetResult_StringArray(ediabas.ResultSets);
-                MessageBox.Show("Faults cleared OK!\nClick 'OK' to refresh the fault list.");
-                // Blocks the UI thread for two seconds after the user closes the message box,
-                // before the codes are read again.
-                Thread.Sleep(2000);
-                ReadCodes();
             }
+            MessageBox.Show("Faults cleared OK!\nClick 'OK' to refresh the fault list.");
+            // Blocks the UI thread for two seconds after the user closes the message box,
+            // before the codes are read again.
+            Thread.Sleep(2000);
+            ReadCodes();
 
         }
 
@@ -57,7 +61,11 @@ namespace MSS5x_DME_Utility
 
             using (var ediabas = Functions.StartEdiabas("MSS54DS0.prg"))
             {
-                Functions.ExecuteJob(ediabas, "fs_lesen_text", "");
+                if (Functions.ExecuteJob(ediabas, "fs_lesen_text", "") != true)
+                {
+                    MessageBox.Show("Unable to read error codes");
+                    return;
+                }
                 // The custom dictionary prefixes each result name with a running counter, so a
                 // name repeated across result sets, such as F_ORT_TEXT, gets a distinct key
                 // instead of throwing on a duplicate.
