@@ -57,11 +57,11 @@ namespace MSS5x_DME_Utility
 
             if (infoProgressPercent >= 0)
             {
-                displayText += string.Format("{0,3}% ", (object)infoProgressPercent);
+                displayText += string.Format("{0,3}% ", infoProgressPercent);
             }
             if (infoProgressText.Length > 0)
             {
-                displayText += string.Format("'{0}'", (object)infoProgressText);
+                displayText += string.Format("'{0}'", infoProgressText);
             }
 
             if (displayText.Length == 0)
