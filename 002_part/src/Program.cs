@@ -41,19 +41,19 @@ internal class DiagnosticHost
             ediabas.ExecuteJob(request[0]);
             // Inspect runs succeed without a JOB_STATUS check; an executed job counts as
             // successful only if some result set reports JOB_STATUS "OKAY".
-            var writeVerified = inspect;
+            var succeeded = inspect;
             foreach (var resultSet in ediabas.ResultSets)
             {
                 foreach (var result in resultSet.Values)
                 {
                     Console.WriteLine($"{result.Name}: {result.OpData}");
                     if (result.Name.Equals("JOB_STATUS", StringComparison.OrdinalIgnoreCase) &&
-                        Convert.ToString(result.OpData) == "OKAY") writeVerified = true;
+                        Convert.ToString(result.OpData) == "OKAY") succeeded = true;
                 }
             }
             // Exit codes: 0 success, 2 job ran but no OKAY status was seen, 1 any exception
             // including bad arguments.
-            return writeVerified ? 0 : 2;
+            return succeeded ? 0 : 2;
         }
         catch (Exception ex)
         {
